@@ -1,0 +1,4 @@
+internal interface IStartable
+{
+    void Start();
+}

@@ -1,0 +1,8 @@
+internal interface IStateHolder
+{
+    bool IsAvailable();
+
+    object GetState();
+
+    void Reset();
+}
