@@ -10,7 +10,7 @@ using System.Security.AccessControl;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using Bullzip.Configuration;
+using bioPDF.Configuration;
 
 public sealed partial class MergeForm : Form
 {
@@ -49,7 +49,7 @@ public sealed partial class MergeForm : Form
                     Application.ProductName), Application.ProductName);
             return;
         }
-        ae options = ah.ez(args, false);
+        KeyValueDictionary options = KeyValueParser.ParseKeyValues(args, false);
         IsHeadless(options.ContainsKey(StringTable.el(-1100835101)));
         string remark;
         string jobPath = null;

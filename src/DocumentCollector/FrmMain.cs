@@ -7,7 +7,6 @@ using System.Security.AccessControl;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using DocumentCollector.CommandLine;
 using Application = System.Windows.Forms.Application;
 using BioConfigurationFile = bioPDF.Configuration.ConfigurationFile;
 
@@ -48,7 +47,7 @@ namespace DocumentCollector
                 return;
             }
 
-            var argsDictionary = Parser.Parse(args, false);
+            var argsDictionary = KeyValueParser.ParseKeyValues(args, false);
 
             ShowForm = argsDictionary.ContainsKey("show");
 
