@@ -241,7 +241,6 @@ namespace DocumentCollector
             lvDocuments.View = View.Details;
             lvDocuments.CheckBoxes = true;
             lvDocuments.MultiSelect = false;
-            lvDocuments.ListViewItemSorter = new ListViewIndexComparer();
             lvDocuments.FullRowSelect = true;
             Text = _PrinterName + " - " + Application.ProductName;
             lvDocuments.InsertionMark.Color = Color.Green;
