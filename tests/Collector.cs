@@ -27,6 +27,11 @@ internal sealed class Collector : IDisposable
             AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(BinDir, "DocumentCollector.exe"), boot.Args(boot.Job("Boot", 1), "boot", "Boot"));
     }
 
+    public static string[] GuiLogLines()
+    {
+        return File.Exists(GuiLog) ? File.ReadAllLines(GuiLog) : new string[0];
+    }
+
     private readonly string _Root = Path.Combine(Path.GetTempPath(), "dc-" + Guid.NewGuid().ToString("N"));
     private readonly List<Form> _Forms = new List<Form>();
     public readonly string Printer = "P" + Guid.NewGuid().ToString("N").Substring(0, 8);

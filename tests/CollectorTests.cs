@@ -59,7 +59,7 @@ public class CollectorTests
         using (var c = new Collector())
         {
             var form = c.Open(c.Args(c.Job("Job1", 1), "s1", "First", "show"));
-            var logBefore = File.Exists(GuiLog) ? File.ReadAllText(GuiLog) : "";
+            var logBefore = GuiLogLines();
 
             // Values as CreatePdf writes them, each with its separating comma.
             var args = c.Args(c.Job("Job2", 1), "s2", "Second").Select(a => a + ",").ToArray();
@@ -68,7 +68,7 @@ public class CollectorTests
             Assert.False(queued.ShowForm);
             Assert.True(File.Exists(Path.Combine(c.Queue, "s2.ps")));
             Assert.Contains("DocumentName=Second\n", File.ReadAllText(Path.Combine(c.Queue, "s2.ini")));
-            Assert.Equal(logBefore, File.Exists(GuiLog) ? File.ReadAllText(GuiLog) : "");
+            Assert.Equal(logBefore, GuiLogLines());
         }
     }
 
@@ -155,7 +155,7 @@ public class CollectorTests
                 Assert.True(process.WaitForExit(60000));
             }
 
-            Assert.Contains(string.Join(" ", args), File.ReadAllLines(GuiLog));
+            Assert.Contains(string.Join(" ", args), GuiLogLines());
             Assert.False(Directory.Exists(c.Queue));
         }
     }
@@ -186,7 +186,7 @@ public class CollectorTests
 
             var guid = Path.GetFileName(temp).Substring("TEMP_".Length).ToLower();
             var expected = string.Format("ps={0}, sessionid={1}, doc=Later, printer={2}, user=tester", merged, guid, c.Printer);
-            Assert.True(Pump(() => File.ReadAllLines(GuiLog).Contains(expected), 30000));
+            Assert.True(Pump(() => GuiLogLines().Contains(expected), 30000));
         }
     }
 
