@@ -173,9 +173,13 @@ public class CollectorTests
             var list = List(form);
             Assert.Equal(new[] { "Earlier", "Later", "Unticked" }, Names(form).OrderBy(n => n));
 
-            list.Items["s2"].Selected = true;
-            while (list.Items["s2"].Index > list.Items["s1"].Index)
-                Find<Button>(form, "btnUp").PerformClick();
+            // The earlier job goes to the top, then the later one is moved above it.
+            foreach (var key in new[] { "s1", "s2" })
+            {
+                list.Items[key].Selected = true;
+                while (list.Items[key].Index > 0)
+                    Find<Button>(form, "btnUp").PerformClick();
+            }
             list.Items["s3"].Checked = false;
 
             Find<Button>(form, "btnCreatePdf").PerformClick();
