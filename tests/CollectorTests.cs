@@ -177,7 +177,7 @@ public class CollectorTests
             foreach (var key in new[] { "s1", "s2" })
             {
                 list.Items[key].Selected = true;
-                while (list.Items[key].Index > 0)
+                for (int i = 0; i < 2 && list.Items[key].Index > 0; i++)
                     Find<Button>(form, "btnUp").PerformClick();
             }
             list.Items["s3"].Checked = false;
