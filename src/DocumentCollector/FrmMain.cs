@@ -765,17 +765,6 @@ namespace DocumentCollector
             }
             base.Dispose(disposing);
         }
-
-        /// <summary>
-        /// Helper class to implement a sorting comparer
-        /// </summary>
-        private class ListViewIndexComparer : System.Collections.IComparer
-        {
-            public int Compare(object x, object y)
-            {
-                return ((ListViewItem)x).Index - ((ListViewItem)y).Index;
-            }
-        }
     }
 
     static class Program
