@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using Xunit;
@@ -101,6 +102,15 @@ public class CollectorTests
             // A plain Up is left to the list.
             KeyDown(form, Keys.Up);
             Assert.Equal(order, Names(form));
+
+            // The list hands Ctrl+Up and Ctrl+Down on as input keys, so the form's KeyDown sees them.
+            var onPreviewKeyDown = typeof(Control).GetMethod("OnPreviewKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (var keys in new[] { Keys.Control | Keys.Up, Keys.Control | Keys.Down })
+            {
+                var e = new PreviewKeyDownEventArgs(keys);
+                onPreviewKeyDown.Invoke(list, new object[] { e });
+                Assert.True(e.IsInputKey);
+            }
         }
     }
 

@@ -682,7 +682,8 @@ namespace DocumentCollector
 
         private void lvDocuments_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
         {
-           
+            if (e.Control && (e.KeyCode == Keys.Up || e.KeyCode == Keys.Down))
+                e.IsInputKey = true;
         }
         /// <summary>
         /// KeyPreview is on, so Ctrl+Up and Ctrl+Down reach the form even while the list has focus.
