@@ -30,9 +30,7 @@ public sealed partial class MergeForm
         /// </summary>
         public void fm()
         {
-            file.Delete();
-
-            File.Delete(Path.Combine(Path.GetDirectoryName(file.FullName), Path.GetFileNameWithoutExtension(file.FullName) + ".ini"));
+            new DocumentCollector.FrmMain.PrintJob { DataFile = file }.Delete();
         }
     }
 }
