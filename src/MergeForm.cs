@@ -921,9 +921,9 @@ public sealed partial class MergeForm : Form
     private void MergeForm_FormClosing(object sender,
         FormClosingEventArgs e)
     {
-        // The entries' files are removed only when the user answers No. Yes and Cancel both close
-        // the form and leave the files in place. Cancel does not stop the close.
-        if (0 < this.listView.Items.Count && DialogResult.No ==
+        // The entries' files are removed only when the user answers No. Yes closes the form and
+        // leaves the files in place. Cancel stops the close.
+        DialogResult answer = 0 < this.listView.Items.Count ?
             MessageBox.Show(this,
                 string.Format(
                     Str(StringTable.el(-1100836216)),
@@ -932,7 +932,9 @@ public sealed partial class MergeForm : Form
                     }),
                 Application.ProductName,
                 MessageBoxButtons.YesNoCancel,
-                MessageBoxIcon.Question))
+                MessageBoxIcon.Question) : DialogResult.None;
+        e.Cancel = DialogResult.Cancel == answer;
+        if (DialogResult.No == answer)
         {
             foreach (object obj in this.listView.Items)
             {

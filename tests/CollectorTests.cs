@@ -220,7 +220,7 @@ public class CollectorTests
     }
 
     [Fact]
-    public void ClosingDeletesTheQueuedJobsOnlyOnNo()
+    public void ClosingDeletesTheQueuedJobsOnlyOnNoAndCancelKeepsTheWindowOpen()
     {
         foreach (var answer in new[] { DialogResult.Yes, DialogResult.Cancel, DialogResult.No })
         {
@@ -229,6 +229,7 @@ public class CollectorTests
                 var form = c.Open(c.Args(c.Job("Job1", 1), "s1", "First", "show"));
                 Assert.Equal("[L350]", AnswerMessageBox(answer, form.Close));
                 Assert.Equal(answer == DialogResult.No ? 0 : 2, Directory.GetFiles(c.Queue).Length);
+                Assert.Equal(answer == DialogResult.Cancel, form.Visible);
             }
         }
     }

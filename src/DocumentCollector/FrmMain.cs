@@ -727,10 +727,13 @@ namespace DocumentCollector
 
         private void FrmMain_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Only the answer No deletes the queued files. Yes and Cancel leave them in the queue.
+            // Only the answer No deletes the queued files. Yes keeps them in the queue, and Cancel
+            // keeps the window open.
             if (lvDocuments.Items.Count > 0)
             {
-                if (MessageBox.Show(this, string.Format(GetTranslation("L350")), Application.ProductName, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question) == DialogResult.No)
+                DialogResult answer = MessageBox.Show(this, string.Format(GetTranslation("L350")), Application.ProductName, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
+                e.Cancel = answer == DialogResult.Cancel;
+                if (answer == DialogResult.No)
                 {
                     foreach (ListViewItem item in lvDocuments.Items)
                         (item.Tag as PrintJob).Delete();
