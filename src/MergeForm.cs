@@ -767,14 +767,16 @@ public sealed partial class MergeForm : Form
             ProcessStartInfo();
         processStartInfo.Arguments = args;
         processStartInfo.FileName = convertExe.FullName;
-        Process process = new Process();
-        process.StartInfo = processStartInfo;
-        process.Start();
-        // Merges launch the converter and return at once. The hand-off from the constructor waits
-        // for the converter to finish.
-        if (waitForExit)
+        using (Process process = new Process())
         {
-            process.WaitForExit();
+            process.StartInfo = processStartInfo;
+            process.Start();
+            // Merges launch the converter and return at once. The hand-off from the constructor
+            // waits for the converter to finish.
+            if (waitForExit)
+            {
+                process.WaitForExit();
+            }
         }
     }
 

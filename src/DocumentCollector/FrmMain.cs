@@ -577,12 +577,14 @@ namespace DocumentCollector
 
             startInfo.Arguments = arguments;
             startInfo.FileName = exe.FullName;
-            System.Diagnostics.Process p = new System.Diagnostics.Process();
-            p.StartInfo = startInfo;
-            p.Start();
+            using (System.Diagnostics.Process p = new System.Diagnostics.Process())
+            {
+                p.StartInfo = startInfo;
+                p.Start();
 
-            if (wait)
-                p.WaitForExit();
+                if (wait)
+                    p.WaitForExit();
+            }
         }
 
         private void CreatePdf()
