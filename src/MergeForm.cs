@@ -580,6 +580,8 @@ public sealed partial class MergeForm : Form
         this.listView.Items.Insert(
             num,
             (ListViewItem)listViewItem.Clone());
+        // Clone leaves out the name, the key that RefreshFiles looks the entry up by.
+        this.listView.Items[num].Name = listViewItem.Name;
         this.listView.Items.Remove(listViewItem);
     }
 

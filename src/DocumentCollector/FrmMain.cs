@@ -438,6 +438,8 @@ namespace DocumentCollector
             // Insert a clone first, then remove the dragged original. The index was taken while
             // the original was still in the list.
             lvDocuments.Items.Insert(index, (ListViewItem)draggedItem.Clone());
+            // Clone leaves out the item's name, the session id that ScanJobs looks it up by.
+            lvDocuments.Items[index].Name = draggedItem.Name;
             lvDocuments.Items.Remove(draggedItem);
         }
 
