@@ -123,10 +123,13 @@ namespace DocumentCollector
             {
                 var args2 = Environment.CommandLine;
                 // Find where the executable path ends in the raw command line, whether it is
-                // quoted (".exe\"") or not (".exe "). Both markers are 5 characters long, so idx +
-                // 5 lands just past the marker. For example, "\"C:\\x\\dc.exe\" ps=..." becomes
-                // "ps=...".
-                var idx = Math.Max(args2.ToLower().IndexOf(".exe\""), args2.ToLower().IndexOf(".exe "));
+                // quoted (".exe\"") or not (".exe "). The path comes first, so the earlier marker
+                // found is taken; a value such as doc=a.exe can hold the other. Both markers are 5
+                // characters long, so idx + 5 lands just past the marker. For example,
+                // "\"C:\\x\\dc.exe\" ps=..." becomes "ps=...".
+                var quoted = args2.ToLower().IndexOf(".exe\"");
+                var plain = args2.ToLower().IndexOf(".exe ");
+                var idx = quoted >= 0 && (plain < 0 || quoted < plain) ? quoted : plain;
                 args2 = args2.Substring(idx + 5).TrimStart(' ');
                 // No window for this printer holds the mutex, so hand the same arguments to
                 // gui.exe and block until it exits. This instance then stops before copying the
