@@ -94,9 +94,9 @@ public static class KeyValueParser
             }
             if (isCaseSensitive == false)
             {
-                key = key.ToLower(CultureInfo.CurrentCulture);
+                key = key.ToLower(CultureInfo.InvariantCulture);
             }
-            namesValues.Add(key, value);
+            namesValues[key] = value;
         }
         return namesValues;
     }
