@@ -417,18 +417,18 @@ public sealed partial class MergeForm : Form
                 FullName;
             settings.Load();
             item = new MergeForm.MergeItem();
-            item.dy(
+            item.Key(
                 settings.ReadSetting(
                     StringTable.el(-1100836406),
                     StringTable.el(-1100836416),
                     string.Empty));
-            list.Add(item.dy());
+            list.Add(item.Key());
             // Items already shown keep their current position, check state and page count. Only
             // keys not yet in the list are read in full and appended.
             if (!this.listView.Items.ContainsKey(
-                item.dy()))
+                item.Key()))
             {
-                item.dy(
+                item.DataFile(
                     new FileInfo(
                         Path.Combine(
                             fileInfo.Directory.
@@ -438,26 +438,26 @@ public sealed partial class MergeForm : Form
                                     fileInfo.Name)
                             +
                             StringTable.el(-1100836789))));
-                item.dz(
+                item.DocumentName(
                     settings.ReadSetting(
                         StringTable.el(-1100836406),
                         StringTable.el(-1100835009),
                         string.Empty));
-                item.ea(
+                item.Email(
                     settings.ReadSetting(
                         StringTable.el(-1100836406),
                         StringTable.el(-1100836400),
                         string.Empty));
-                item.eb(
+                item.Remark(
                     settings.ReadSetting(
                         StringTable.el(-1100836406),
                         StringTable.el(-1100836369),
                         string.Empty));
-                item.dy(
+                item.Created(
                     fileInfo.CreationTime);
-                item.dy(
+                item.PageCount(
                     CountPages(
-                        item.fl()));
+                        item.DataFile()));
                 AddItem(item);
                 flag = true;
             }
@@ -510,10 +510,10 @@ public sealed partial class MergeForm : Form
     private void AddItem(MergeItem metaData)
     {
         ListViewItem listViewItem = this.listView.Items.Add(
-            metaData.dy(),
-            metaData.dz(), string.Empty);
-        listViewItem.SubItems.Add(metaData.fk().ToString());
-        listViewItem.SubItems.Add(metaData.fj().ToString());
+            metaData.Key(),
+            metaData.DocumentName(), string.Empty);
+        listViewItem.SubItems.Add(metaData.PageCount().ToString());
+        listViewItem.SubItems.Add(metaData.Created().ToString());
         listViewItem.Checked = true;
         listViewItem.Tag = metaData;
     }
@@ -692,7 +692,7 @@ public sealed partial class MergeForm : Form
             foreach (MergeItem metaData in collectedFiles)
             {
                 inputStream = File.OpenRead(
-                    metaData.fl().FullName);
+                    metaData.DataFile().FullName);
                 try
                 {
                     WriteAllBytes(outputStream,
@@ -724,15 +724,15 @@ public sealed partial class MergeForm : Form
         {
             if (string.IsNullOrEmpty(author))
             {
-                author = metaData.dz();
+                author = metaData.DocumentName();
             }
             if (string.IsNullOrEmpty(filePath))
             {
-                filePath = metaData.ea();
+                filePath = metaData.Email();
             }
             if (string.IsNullOrEmpty(remark))
             {
-                remark = metaData.eb();
+                remark = metaData.Remark();
             }
         }
         if (string.IsNullOrEmpty(author))
@@ -864,7 +864,7 @@ public sealed partial class MergeForm : Form
             if (listViewItem.Selected)
             {
                 (listViewItem.Tag as MergeItem)
-                    .fm();
+                    .Delete();
                 this.listView.Items.Remove(listViewItem);
             }
         }
@@ -944,7 +944,7 @@ public sealed partial class MergeForm : Form
             {
                 (((ListViewItem)obj).Tag as
                     MergeItem)
-                    .fm();
+                    .Delete();
             }
         }
     }
@@ -1128,11 +1128,11 @@ public sealed partial class MergeForm : Form
     public sealed partial class MergeItem
     {
         private string key;
-        private string author;
-        private string filePath;
+        private string documentName;
+        private string email;
         private string remark;
         private int pageCount;
-        private FileInfo file;
+        private FileInfo dataFile;
         private DateTime created = DateTime.Now;
 
         public MergeItem()

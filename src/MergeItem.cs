@@ -4,33 +4,33 @@ using System.IO;
 public sealed partial class MergeForm
 {
     /// <summary>
-    /// The accessors of a collected entry, named as MergeForm calls them. Each dy overload sets
-    /// the field of its argument's type.
+    /// The accessors of a collected entry, each a get and set pair of one name, as MergeForm calls
+    /// them.
     /// </summary>
     public sealed partial class MergeItem
     {
-        public string dy() { return key; }
-        public void dy(string value) { key = value; }
-        public void dy(FileInfo value) { file = value; }
-        public void dy(DateTime value) { created = value; }
-        public void dy(int value) { pageCount = value; }
-        public FileInfo fl() { return file; }
-        public DateTime fj() { return created; }
-        public int fk() { return pageCount; }
+        public string Key() { return key; }
+        public void Key(string value) { key = value; }
+        public FileInfo DataFile() { return dataFile; }
+        public void DataFile(FileInfo value) { dataFile = value; }
+        public DateTime Created() { return created; }
+        public void Created(DateTime value) { created = value; }
+        public int PageCount() { return pageCount; }
+        public void PageCount(int value) { pageCount = value; }
 
-        public string dz() { return author; }
-        public void dz(string value) { author = value; }
-        public string ea() { return filePath; }
-        public void ea(string value) { filePath = value; }
-        public string eb() { return remark; }
-        public void eb(string value) { remark = value; }
+        public string DocumentName() { return documentName; }
+        public void DocumentName(string value) { documentName = value; }
+        public string Email() { return email; }
+        public void Email(string value) { email = value; }
+        public string Remark() { return remark; }
+        public void Remark(string value) { remark = value; }
 
         /// <summary>
         /// Removes the entry's data file and the .ini file of the same base name beside it.
         /// </summary>
-        public void fm()
+        public void Delete()
         {
-            new DocumentCollector.FrmMain.PrintJob { DataFile = file }.Delete();
+            new DocumentCollector.FrmMain.PrintJob { DataFile = dataFile }.Delete();
         }
     }
 }
