@@ -67,8 +67,8 @@ public sealed partial class MergeForm : Form
             jobPath = jobPath.TrimEnd(',');
         }
         string name,
+            sessionId,
             documentName,
-            author,
             email,
             languagePath,
             commandLine;
@@ -93,27 +93,27 @@ public sealed partial class MergeForm : Form
             name = name.TrimEnd(',');
         }
         this.collectionName = name;
-        documentName = null;
-        options.TryGetValue(StringTable.el(-1100835277), out documentName);
-        if (string.IsNullOrEmpty(documentName))
+        sessionId = null;
+        options.TryGetValue(StringTable.el(-1100835277), out sessionId);
+        if (string.IsNullOrEmpty(sessionId))
         {
             throw new ArgumentException(StringTable.el(-1100834877),
                 StringTable.el(-1100835277));
         }
-        if (documentName.EndsWith(StringTable.el(-1100835137)))
+        if (sessionId.EndsWith(StringTable.el(-1100835137)))
         {
-            documentName = documentName.TrimEnd(',');
+            sessionId = sessionId.TrimEnd(',');
         }
-        author = null;
-        options.TryGetValue(StringTable.el(-1100834823), out author);
-        if (string.IsNullOrEmpty(author))
+        documentName = null;
+        options.TryGetValue(StringTable.el(-1100834823), out documentName);
+        if (string.IsNullOrEmpty(documentName))
         {
             throw new ArgumentException(StringTable.el(-1100834825),
                 StringTable.el(-1100834823));
         }
-        if (author.EndsWith(StringTable.el(-1100835137)))
+        if (documentName.EndsWith(StringTable.el(-1100835137)))
         {
-            author = author.TrimEnd(',');
+            documentName = documentName.TrimEnd(',');
         }
         email = null;
         options.TryGetValue(StringTable.el(-1100834901), out email);
@@ -180,7 +180,7 @@ public sealed partial class MergeForm : Form
         {
             collectDirectory.Create();
         }
-        CollectAndOrConvert(fileInfo, documentName, author, email, remark);
+        CollectJob(fileInfo, sessionId, documentName, email, remark);
     }
 
     public bool IsHeadless()
@@ -297,36 +297,36 @@ public sealed partial class MergeForm : Form
         this.changed = true;
     }
 
-    private void CollectAndOrConvert(
-        FileInfo configFile,
-        string filePath,
-        string author,
+    private void CollectJob(
+        FileInfo jobFile,
+        string sessionId,
+        string documentName,
         string email,
         string remark)
     {
-        string msiPath =
+        string copyPath =
             Path.Combine(this.collectDirectory.FullName,
-                filePath +
+                sessionId +
                 StringTable.el(-1100836789));
-        // An existing copy is kept, so a second job with the same document name does not overwrite
+        // An existing copy is kept, so a second job with the same session id does not overwrite
         // the first. Its metadata file is still rewritten below, so the last writer's details win.
-        if (!File.Exists(msiPath))
+        if (!File.Exists(copyPath))
         {
-            configFile.CopyTo(msiPath, true);
+            jobFile.CopyTo(copyPath, true);
         }
         string metadataFile =
-            Path.Combine(Path.GetDirectoryName(msiPath),
-                Path.GetFileNameWithoutExtension(msiPath) +
+            Path.Combine(Path.GetDirectoryName(copyPath),
+                Path.GetFileNameWithoutExtension(copyPath) +
                 StringTable.el(-1100835481));
         // The metadata file shares the copied file's base name, so RefreshFiles can pair each
         // metadata file with its data file by name.
         string metadata = string.Format(
-            StringTable.el(-1100836799), new object[] {
-                author,
-                filePath,
-                email,
-                remark}); File.WriteAllText(
-                metadataFile, metadata);
+            StringTable.el(-1100836799),
+            documentName,
+            sessionId,
+            email,
+            remark);
+        File.WriteAllText(metadataFile, metadata);
     }
 
     private void MergeForm_Load(object sender, EventArgs e)
@@ -666,7 +666,7 @@ public sealed partial class MergeForm : Form
     private void ConvertToPdf(List<MergeItem>
         collectedFiles)
     {
-        string author, filePath, remark;
+        string documentName, email, remark;
         DirectoryInfo directoryInfo;
         Stream outputStream, inputStream;
         // Each merge goes into a fresh folder named from a new GUID, so repeated merges never
@@ -715,33 +715,33 @@ public sealed partial class MergeForm : Form
                 ((IDisposable)outputStream).Dispose();
             }
         }
-        author = null;
-        filePath = null;
+        documentName = null;
+        email = null;
         remark = null;
         // For each field, the first item with a non-empty value supplies it, taken in list order.
-        // If no item has a value, the fields fall back to a fixed author and empty strings.
+        // If no item has a value, the fields fall back to a fixed document name and empty strings.
         foreach (MergeItem metaData in collectedFiles)
         {
-            if (string.IsNullOrEmpty(author))
+            if (string.IsNullOrEmpty(documentName))
             {
-                author = metaData.DocumentName();
+                documentName = metaData.DocumentName();
             }
-            if (string.IsNullOrEmpty(filePath))
+            if (string.IsNullOrEmpty(email))
             {
-                filePath = metaData.Email();
+                email = metaData.Email();
             }
             if (string.IsNullOrEmpty(remark))
             {
                 remark = metaData.Remark();
             }
         }
-        if (string.IsNullOrEmpty(author))
+        if (string.IsNullOrEmpty(documentName))
         {
-            author = StringTable.el(-1100836498);
+            documentName = StringTable.el(-1100836498);
         }
-        if (string.IsNullOrEmpty(filePath))
+        if (string.IsNullOrEmpty(email))
         {
-            filePath = string.Empty;
+            email = string.Empty;
         }
         if (string.IsNullOrEmpty(remark))
         {
@@ -750,7 +750,7 @@ public sealed partial class MergeForm : Form
         string cmdLineArgs = string.Format(
             StringTable.el(-1100836481),
             fileInfo.FullName,
-            currentGuid, author, collectionName, filePath, remark);
+            currentGuid, documentName, collectionName, email, remark);
         RunConverter(cmdLineArgs, false);
     }
 
