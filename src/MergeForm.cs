@@ -502,7 +502,7 @@ public sealed partial class MergeForm : Form
         }
         finally
         {
-            ((IDisposable)streamReader).Dispose();
+            streamReader.Dispose();
         }
         return result;
     }
@@ -702,8 +702,7 @@ public sealed partial class MergeForm : Form
                 {
                     if (null != inputStream)
                     {
-                        ((IDisposable)inputStream)
-                            .Dispose();
+                        inputStream.Dispose();
                     }
                 }
             }
@@ -712,7 +711,7 @@ public sealed partial class MergeForm : Form
         {
             if (null != outputStream)
             {
-                ((IDisposable)outputStream).Dispose();
+                outputStream.Dispose();
             }
         }
         documentName = null;
