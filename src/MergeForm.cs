@@ -197,19 +197,19 @@ public sealed partial class MergeForm : Form
     /// A missing or absent language file leaves the designer texts in place. The default language
     /// file is loaded only when a chosen language exists.
     /// </summary>
-    private void UpdateTitle(FileInfo configFile)
+    private void SetLanguage(FileInfo languageFile)
     {
-        if (null == configFile)
+        if (null == languageFile)
         {
             return;
         }
-        if (!configFile.Exists)
+        if (!languageFile.Exists)
         {
             return;
         }
         ConfigurationFile configuration = new
             ConfigurationFile();
-        configuration.FileName = configFile.FullName;
+        configuration.FileName = languageFile.FullName;
         configuration.Encoding = Encoding.Unicode;
         configuration.Load();
         language = configuration;
@@ -275,7 +275,7 @@ public sealed partial class MergeForm : Form
         }
     }
 
-    private void SlideShow()
+    private void ActivateWindow()
     {
         if (WindowState == FormWindowState.Minimized)
         {
@@ -371,7 +371,7 @@ public sealed partial class MergeForm : Form
                 StringTable.el(-1100836640))
             .Name =
             StringTable.el(-1100836640);
-        UpdateTitle(this.languageFile);
+        SetLanguage(this.languageFile);
         RefreshFiles();
         // This throws if the collect folder holds no entries when the form loads.
         this.listView.Items[0].Selected = true;
@@ -406,7 +406,7 @@ public sealed partial class MergeForm : Form
         MergeForm.MergeItem item;
         ConfigurationFile settings;
         int index;
-        bool flag = false;
+        bool added = false;
         List<string> list = new List<string>();
         foreach (FileInfo fileInfo in this.collectDirectory.GetFiles(
             StringTable.el(-1100836802)))
@@ -459,7 +459,7 @@ public sealed partial class MergeForm : Form
                     CountPages(
                         item.DataFile()));
                 AddItem(item);
-                flag = true;
+                added = true;
             }
         }
         // The loop walks backwards so that RemoveAt does not shift indices it has yet to visit.
@@ -473,7 +473,7 @@ public sealed partial class MergeForm : Form
         }
         this.statusLabel.Text = string.Format(Str(StringTable.el(-1100836359)) +
             StringTable.el(-1100836364), this.listView.Items.Count);
-        if (flag)
+        if (added)
         {
             Activate();
         }
@@ -532,11 +532,11 @@ public sealed partial class MergeForm : Form
     {
         Point point = this.listView.PointToClient(new Point(e.X,
             e.Y));
-        int num = this.listView.InsertionMark.NearestIndex(
+        int index = this.listView.InsertionMark.NearestIndex(
             point);
-        if (-1 < num)
+        if (-1 < index)
         {
-            Rectangle itemRect = this.listView.GetItemRect(num);
+            Rectangle itemRect = this.listView.GetItemRect(index);
             // A pointer below the midpoint of the nearest item places the mark after that item.
             // For example, with Top 40 and Height 20, any Y above 50 puts the mark after the item.
             if (point.Y > itemRect.Top + itemRect.Height /
@@ -551,7 +551,7 @@ public sealed partial class MergeForm : Form
                     false;
             }
         }
-        this.listView.InsertionMark.Index = num;
+        this.listView.InsertionMark.Index = index;
     }
 
     private void ListViewDragLeave(object sender, EventArgs e)
@@ -561,15 +561,15 @@ public sealed partial class MergeForm : Form
 
     private void ListViewDragDrop(object sender, DragEventArgs e)
     {
-        int num = this.listView.InsertionMark.Index;
-        if (-1 == num)
+        int index = this.listView.InsertionMark.Index;
+        if (-1 == index)
         {
             return;
         }
         // A mark after item n means the drop goes to index n+1.
         if (this.listView.InsertionMark.AppearsAfterItem)
         {
-            num++;
+            index++;
         }
         ListViewItem listViewItem =
             (ListViewItem)e.Data
@@ -578,10 +578,10 @@ public sealed partial class MergeForm : Form
         // A clone is inserted before the original is removed. If the original were removed first,
         // every index after it would shift by one and the target position would be off.
         this.listView.Items.Insert(
-            num,
+            index,
             (ListViewItem)listViewItem.Clone());
         // Clone leaves out the name, the key that RefreshFiles looks the entry up by.
-        this.listView.Items[num].Name = listViewItem.Name;
+        this.listView.Items[index].Name = listViewItem.Name;
         this.listView.Items.Remove(listViewItem);
     }
 
@@ -641,15 +641,15 @@ public sealed partial class MergeForm : Form
     /// The 4096-byte buffer copies the file in chunks, so a large input is never held in memory at
     /// once.
     /// </summary>
-    private void WriteAllBytes(Stream aggregateFile,
-        Stream workerFile)
+    private void CopyStream(Stream destination,
+        Stream source)
     {
         int count;
         byte[] buffer = new byte[4096];
-        while (0 < (count = workerFile.Read(buffer, 0,
+        while (0 < (count = source.Read(buffer, 0,
             buffer.Length)))
         {
-            aggregateFile.Write(buffer, 0, count);
+            destination.Write(buffer, 0, count);
         }
     }
 
@@ -695,7 +695,7 @@ public sealed partial class MergeForm : Form
                     metaData.DataFile().FullName);
                 try
                 {
-                    WriteAllBytes(outputStream,
+                    CopyStream(outputStream,
                         inputStream);
                 }
                 finally
@@ -814,12 +814,12 @@ public sealed partial class MergeForm : Form
         }
         // The index is read before RemoveAt, so the item is reinserted one place further down. The
         // last item cannot move.
-        int num = this.listView.SelectedItems[0].Index;
+        int index = this.listView.SelectedItems[0].Index;
         ListViewItem listViewItem = this.listView.SelectedItems[0];
-        if (num < this.listView.Items.Count - 1)
+        if (index < this.listView.Items.Count - 1)
         {
-            this.listView.Items.RemoveAt(num);
-            this.listView.Items.Insert(num + 1, listViewItem);
+            this.listView.Items.RemoveAt(index);
+            this.listView.Items.Insert(index + 1, listViewItem);
             return true;
         }
         return false;
@@ -831,12 +831,12 @@ public sealed partial class MergeForm : Form
         {
             return false;
         }
-        int num = this.listView.SelectedItems[0].Index;
+        int index = this.listView.SelectedItems[0].Index;
         ListViewItem listViewItem = this.listView.SelectedItems[0];
-        if (0 < num)
+        if (0 < index)
         {
             this.listView.Items.Remove(listViewItem);
-            this.listView.Items.Insert(num - 1, listViewItem);
+            this.listView.Items.Insert(index - 1, listViewItem);
             return true;
         }
         return false;
@@ -856,10 +856,10 @@ public sealed partial class MergeForm : Form
     {
         // The loop runs backwards so that removing items does not skip the one after each removal.
         // Each removed entry's files are also processed through its MergeItem.
-        for (int num = this.listView.Items.Count - 1; 0 <= num;
-            num--)
+        for (int index = this.listView.Items.Count - 1; 0 <= index;
+            index--)
         {
-            ListViewItem listViewItem = this.listView.Items[num];
+            ListViewItem listViewItem = this.listView.Items[index];
             if (listViewItem.Selected)
             {
                 (listViewItem.Tag as MergeItem)
