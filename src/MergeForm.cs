@@ -337,7 +337,7 @@ public sealed partial class MergeForm : Form
         // The comparer orders items by their current index, so sorting keeps the order the user
         // set by dragging or moving.
         this.listView.ListViewItemSorter =
-            new MergeForm.IndexComparer();
+            new IndexComparer();
         this.listView.FullRowSelect = true;
         this.Text = collectionName + StringTable.el(-1100836863) +
             Application.ProductName;
@@ -375,9 +375,9 @@ public sealed partial class MergeForm : Form
         RefreshFiles();
         // This throws if the collect folder holds no entries when the form loads.
         this.listView.Items[0].Selected = true;
-        foreach (object obj in this.listView.Columns)
+        foreach (ColumnHeader column in this.listView.Columns)
         {
-            ((ColumnHeader)obj).AutoResize(
+            column.AutoResize(
                 ColumnHeaderAutoResizeStyle.HeaderSize);
         }
         this.watcher = new FileSystemWatcher();
@@ -403,7 +403,7 @@ public sealed partial class MergeForm : Form
 
     private void RefreshFiles()
     {
-        MergeForm.MergeItem item;
+        MergeItem item;
         ConfigurationFile settings;
         int index;
         bool added = false;
@@ -416,7 +416,7 @@ public sealed partial class MergeForm : Form
             settings.FileName = fileInfo.
                 FullName;
             settings.Load();
-            item = new MergeForm.MergeItem();
+            item = new MergeItem();
             item.Key(
                 settings.ReadSetting(
                     StringTable.el(-1100836406),
@@ -929,19 +929,16 @@ public sealed partial class MergeForm : Form
         DialogResult answer = 0 < this.listView.Items.Count ?
             MessageBox.Show(this,
                 string.Format(
-                    Str(StringTable.el(-1100836216)),
-                    new object[]
-                    {
-                    }),
+                    Str(StringTable.el(-1100836216))),
                 Application.ProductName,
                 MessageBoxButtons.YesNoCancel,
                 MessageBoxIcon.Question) : DialogResult.None;
         e.Cancel = DialogResult.Cancel == answer;
         if (DialogResult.No == answer)
         {
-            foreach (object obj in this.listView.Items)
+            foreach (ListViewItem listViewItem in this.listView.Items)
             {
-                (((ListViewItem)obj).Tag as
+                (listViewItem.Tag as
                     MergeItem)
                     .Delete();
             }
